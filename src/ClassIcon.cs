@@ -37,12 +37,12 @@ sealed class ClassIcon
     // Only handles with WParam ICON_SMALL or ICON_BIG are copied; any other kind is ignored.
     if (message.Msg == setIcon)
     {
-      if (message.WParam == smallKind)
+      if (message.WParam == (nint)smallKind)
       {
         small = message.LParam;
         Set(message.HWnd, smallSlot, small);
       }
-      else if (message.WParam == bigKind)
+      else if (message.WParam == (nint)bigKind)
       {
         big = message.LParam;
         Set(message.HWnd, bigSlot, big);
@@ -70,7 +70,7 @@ sealed class ClassIcon
   {
     // On 64-bit a handle does not fit the 32-bit setter, so the pointer-sized entry point is
     // chosen by process width.
-    if (nint.Size == sizeof(long)) SetClassLongPtr(window, slot, icon);
+    if (IntPtr.Size == sizeof(long)) SetClassLongPtr(window, slot, icon);
     else SetClassLong(window, slot, unchecked((int)(long)icon));
   }
 
@@ -78,6 +78,6 @@ sealed class ClassIcon
   {
     // On 32-bit the unsigned result goes through int so a handle with the top bit set sign-extends
     // the same way the value passed to Set was truncated.
-    return nint.Size == sizeof(long) ? GetClassLongPtr(window, slot) : unchecked((int)GetClassLong(window, slot));
+    return IntPtr.Size == sizeof(long) ? GetClassLongPtr(window, slot) : unchecked((int)GetClassLong(window, slot));
   }
 }

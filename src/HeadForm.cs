@@ -64,7 +64,7 @@ public class HeadForm : Form
     {
       sized = true;
       var area = Screen.FromControl(this).WorkingArea;
-      ClientSize = WindowFit.InitialClientSize(logicalSize, DeviceDpi, area.Size);
+      ClientSize = WindowFit.InitialClientSize(logicalSize, this.DeviceDpi, area.Size);
       if (StartPosition == FormStartPosition.CenterScreen && WindowState == FormWindowState.Normal)
         Location = WindowFit.Centred(area, Size);
     }

@@ -1,112 +1,221 @@
-using System;
-using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
-using System.Windows.Forms;
-
 namespace PlatformHeads;
 
-/// A notification area icon, shown through a WinForms NotifyIcon.
+/// <summary>
+/// The Windows-forms <see cref="ITray{TIcon}"/>: a notification icon whose context
+/// menu is rebuilt from the current model each time it opens.
+/// </summary>
+/// <remarks>
+/// <para>
+/// Icons are resources: the options resolve a state to the icon shown, and the icon
+/// is only swapped when the state changes.
+/// </para>
+/// <para>
+/// Balloons are the notification surface. A balloon click reports the key of the
+/// newest notification shown, drained by <see cref="Poll"/> together with menu and
+/// icon clicks.
+/// </para>
+/// </remarks>
 public sealed class NotifyIconTray<TIcon> : ITray<TIcon>, IDisposable where TIcon : struct, Enum
 {
-    // NOTIFYICONDATA.szTip holds 128 characters including the terminating null.
+    /// <summary>
+    /// The maximum tooltip a notification area will hold; longer tooltips are cut to it.
+    /// </summary>
     public const int TooltipLimit = 127;
-    readonly NotifyIconOptions<TIcon> options;
-    readonly NotifyIcon icon;
-    readonly ContextMenuStrip menu = new();
-    TrayModel<TIcon>? model;
-    TIcon? shown;
-    string? clicked;
-    bool iconClicked;
-    string? announced;
-    string? clickedNotification;
 
-    /// <summary>Show the context menu of an icon, which WinForms keeps to right clicks.</summary>
-    [UnsafeAccessor(UnsafeAccessorKind.Method, Name = "ShowContextMenu")]
-    static extern void ShowContextMenu(NotifyIcon icon);
+    private readonly NotifyIconOptions<TIcon> options;
+    private readonly NotifyIcon icon;
+    private readonly ContextMenuStrip menu = new();
+    private TrayModel<TIcon>? model;
+    private TIcon? shown;
 
-    NotifyIconTray(NotifyIconOptions<TIcon> options)
+    /// <summary>The last named item clicked, drained by <see cref="Poll"/>.</summary>
+    private string? clicked;
+
+    /// <summary>Whether the icon itself was clicked, drained by <see cref="Poll"/>.</summary>
+    private bool iconClicked;
+
+    /// <summary>
+    /// The key of the newest notification the host showed. A balloon click carries no
+    /// data of its own, so this is what the balloon hook reports.
+    /// </summary>
+    /// <remarks>
+    /// A balloon can be superseded by the next one before its timer lapses; the host
+    /// names a notification by key, so the newest one is the answer to "which balloon
+    /// did that click open".
+    /// </remarks>
+    private string? announced;
+
+    /// <summary>
+    /// The key of the balloon clicked since the last <see cref="Poll"/>, drained with it.
+    /// </summary>
+    private string? clickedNotification;
+
+    /// <summary>
+    /// Private so construction goes through Open, which turns a failure here into an error string
+    /// instead of an exception.
+    /// </summary>
+    private NotifyIconTray(NotifyIconOptions<TIcon> options)
     {
         this.options = options;
+        // The palette is applied before the first open so the menu never draws once in the default
+        // colours.
         options.Theme?.Invoke(menu);
-        // Items are made again from the current model each time the menu opens, so no Apply has to
-        // touch the menu.
+        // The menu is emptied and refilled by Build each time it opens, so Apply only has to store
+        // the model.
         MenuOnOpening.Rebuild(menu, Build);
-        // NotifyIcon.Text rejects more than 127 characters, so the title is cut to fit first.
-        icon = new NotifyIcon { Text = Fit(options.Title), ContextMenuStrip = menu, Visible = true };
-        icon.MouseClick += (_, arguments) =>
+
+        // The icon is made visible last among its settings, once its text and menu are already in
+        // place.
+        icon = new NotifyIcon
         {
-            if (arguments.Button != MouseButtons.Left) return;
-            iconClicked = true;
-            // The private method is reached through UnsafeAccessor, because WinForms opens the
-            // menu only on a right click.
-            if (options.LeftClickOpensMenu) ShowContextMenu(icon);
+            Text = Fit(options.Title),
+            ContextMenuStrip = menu,
+            Visible = true,
         };
+
+        // Left click only: MouseClick is the way to keep the right button, which
+        // opens the context menu on its own, out of the handler.
+        icon.MouseClick += (_, args) =>
+        {
+            // Only the left button counts; the right button opens the context menu through the
+            // NotifyIcon itself.
+            if (args.Button != MouseButtons.Left)
+            {
+                return;
+            }
+
+            iconClicked = true;
+            if (options.LeftClickOpensMenu)
+            {
+                // The left click opens the same menu the right button does, at the pointer.
+                ShowContextMenu(icon);
+            }
+        };
+
+        // A double click is recorded as the same intent as a click, so its second
+        // half is not lost.
         icon.DoubleClick += (_, _) => iconClicked = true;
-        // A click on a balloon reports the key of the latest Notify, since each new balloon
-        // overwrites it. A click before any Notify reports "".
+
+        // A balloon click carries no data of its own (NotifyIcon.BalloonTipClicked
+        // raises an EventArgs with nothing), so the key captured at show time is
+        // recorded here and drained through Poll.
         icon.BalloonTipClicked += (_, _) => clickedNotification = announced ?? "";
     }
 
     /// <summary>
-    /// Any failure while constructing becomes the message in error and a null tray.
+    /// Opens the icon, reporting a failure through <paramref name="error"/> instead
+    /// of throwing.
     /// </summary>
     public static NotifyIconTray<TIcon>? Open(NotifyIconOptions<TIcon> options, out string? error)
     {
+        // Cleared up front so a successful open always reports a null error.
         error = null;
-        try { return new NotifyIconTray<TIcon>(options); }
-        catch (Exception exception) { error = exception.Message; return null; }
-    }
 
+        try
+        {
+            return new NotifyIconTray<TIcon>(options);
+        }
+        catch (Exception refused)
+        {
+            // Only the message is kept; the caller gets null and no exception.
+            error = refused.Message;
+            return null;
+        }
+    }
     public void Apply(TrayModel<TIcon> next)
     {
         model = next;
-        // shown starts null, so the first Apply always sets the icon. Later ones swap it only when
-        // the enum value changes.
+        // Equals on the nullable boxes both sides, so the first Apply always differs from the
+        // unset shown value and loads an icon.
         if (!Equals(shown, next.Icon))
         {
             shown = next.Icon;
+            // The resolver runs only when the state changes, so it is not asked for an icon on
+            // every Apply.
             icon.Icon = options.Icon(next.Icon);
         }
-        var tooltip = Fit(next.Tooltip);
-        // Compared after cutting, so a long tooltip that has not changed is not assigned again.
-        if (icon.Text != tooltip) icon.Text = tooltip;
+
+        // Comparing the fitted text avoids resetting the tooltip when a longer tooltip differs
+        // only past the limit.
+        var fitted = Fit(next.Tooltip);
+        if (icon.Text != fitted)
+        {
+            icon.Text = fitted;
+        }
     }
 
-    static string Fit(string tooltip) => tooltip.Length <= TooltipLimit ? tooltip : tooltip[..TooltipLimit];
+    /// <summary>
+    /// Example: a 200-character tooltip keeps characters 0 to 126, which is 127 in all.
+    /// </summary>
+    private static string Fit(string tooltip)
+        => tooltip.Length <= TooltipLimit ? tooltip : tooltip[..TooltipLimit];
 
+    /// <inheritdoc />
     public void Notify(TrayNotification notification)
     {
+        // A null key becomes the empty string, so a later balloon click still reports a click
+        // rather than nothing.
         announced = notification.Key ?? "";
+
+        // The core holds title and message apart, and the balloon takes them as two fields.
         icon.ShowBalloonTip(5000, notification.Title, notification.Message, BalloonIcon(notification.Kind));
     }
 
+    /// <summary>The balloon glyph each kind reads as, kept apart so the mapping is testable.</summary>
     public static ToolTipIcon BalloonIcon(TrayNotificationKind kind) => kind switch
     {
         TrayNotificationKind.Info => ToolTipIcon.Info,
+        TrayNotificationKind.Completed => ToolTipIcon.Info,
         TrayNotificationKind.Warning => ToolTipIcon.Warning,
         _ => ToolTipIcon.Error,
     };
 
+    /// <inheritdoc />
     public nint Handle => WindowOf(icon);
 
-    /// <summary>The NativeWindow of a NotifyIcon, which has no public handle.</summary>
-    public static nint WindowOf(NotifyIcon target) => ((NativeWindow)typeof(NotifyIcon).GetField("_window",
-        System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(target)!).Handle;
-
-    void Build(ToolStripItemCollection items)
+    /// <summary>
+    /// The native window a <see cref="NotifyIcon"/> owns.
+    /// </summary>
+    /// <remarks>
+    /// <c>NotifyIcon</c> keeps its window in the private <c>window</c> field rather
+    /// than behind any public member. It is an instance field and the icon exists for
+    /// the whole session, so the handle is stable from the <paramref name="target"/>'s
+    /// construction.
+    /// </remarks>
+    public static nint WindowOf(NotifyIcon target)
     {
-        // Themed again on every opening, so a changed theme reaches the rebuilt items.
-        options.Theme?.Invoke(menu);
-        // Before the first Apply the menu opens empty.
-        if (model is null) return;
-        foreach (var item in model.Items)
-            items.Add(TrayMenuItems.Create(item, options, key => clicked = key));
+        // Private field lookup by name; the null-forgiving operators mean a missing field or
+        // window throws here, not later.
+        var field = typeof(NotifyIcon).GetField("window", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        var window = (IWin32Window)field.GetValue(target)!;
+        return window.Handle;
     }
 
+    /// <summary>
+    /// Fills the emptied menu from the current model when it opens, so the menu never
+    /// shows a stale model.
+    /// </summary>
+    private void Build(ToolStripItemCollection items)
+    {
+        // The theme runs again on every open, so a palette change shows the next time the menu
+        // opens.
+        options.Theme?.Invoke(menu);
+        // With no model applied yet, the menu opens empty.
+        if (model is null)
+        {
+            return;
+        }
+
+        foreach (var item in model.Items)
+        {
+            items.Add(TrayMenuItems.Create(item, options, id => clicked = id));
+        }
+    }
+
+    /// <inheritdoc />
     public TrayInput Poll()
     {
-        // Each input is reported once and then cleared. Several menu clicks between two polls
-        // leave only the last key.
+        // Each event is reported once: the values are read together, then all three are reset.
         var input = new TrayInput(clicked, iconClicked, clickedNotification);
         clicked = null;
         iconClicked = false;
@@ -114,10 +223,17 @@ public sealed class NotifyIconTray<TIcon> : ITray<TIcon>, IDisposable where TIco
         return input;
     }
 
+    /// <inheritdoc />
     public void Dispose()
     {
+        // Hidden before disposal so the icon does not linger in the notification area.
         icon.Visible = false;
         icon.Dispose();
         menu.Dispose();
     }
+
+    /// <summary>
+    /// Shows the icon's context menu at the pointer, as a right click on the icon does.
+    /// </summary>
+    private static void ShowContextMenu(NotifyIcon icon) => icon.ContextMenuStrip?.Show(Cursor.Position);
 }

@@ -72,7 +72,7 @@ public class PaletteScrollBar : Control
     internal bool Horizontal => orientation == Orientation.Horizontal;
 
     /// <summary>The fixed extent of the bar, at the current dpi, which a scroll bar sets itself.</summary>
-    int Thickness => Horizontal ? SystemInformation.GetHorizontalScrollBarHeightForDpi(DeviceDpi) : SystemInformation.GetVerticalScrollBarWidthForDpi(DeviceDpi);
+    int Thickness => Horizontal ? SystemInformation.GetHorizontalScrollBarHeightForDpi(this.DeviceDpi) : SystemInformation.GetVerticalScrollBarWidthForDpi(this.DeviceDpi);
 
     protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
     {
@@ -81,12 +81,14 @@ public class PaletteScrollBar : Control
         else base.SetBoundsCore(x, y, Thickness, height, specified | BoundsSpecified.Width);
     }
 
+#if NET
     protected override void OnDpiChangedAfterParent(EventArgs e)
     {
         base.OnDpiChangedAfterParent(e);
         FitThickness();
         Invalidate();
     }
+#endif
 
     void FitThickness()
     {
@@ -108,7 +110,7 @@ public class PaletteScrollBar : Control
     int ArrowLength => Math.Min(Breadth, Length / 2);
     int TrackLength => Length - 2 * ArrowLength;
     // Kept grabbable at a minimum length.
-    int ThumbLength => Math.Min(TrackLength, Math.Max((int)((long)TrackLength * page / Math.Max(total, page)), LogicalToDeviceUnits(20)));
+    int ThumbLength => Math.Min(TrackLength, Math.Max((int)((long)TrackLength * page / Math.Max(total, page)), this.LogicalToDeviceUnits(20)));
     int Travel => TrackLength - ThumbLength;
     // While dragged, tracking the pointer rather than the value.
     int ThumbStart => pressed == ScrollBarPart.Thumb
@@ -216,7 +218,7 @@ public class PaletteScrollBar : Control
         {
             // The delta is the signed high word of WParam, hence the cast to short.
             Tilt(unchecked((short)((long)m.WParam >> 16)));
-            m.Result = 1;
+            m.Result = (nint)1;
             return;
         }
         base.WndProc(ref m);
@@ -360,7 +362,7 @@ public class PaletteScrollBar : Control
         var colors = palette();
         graphics.Clear(colors.Track);
         graphics.SmoothingMode = SmoothingMode.AntiAlias;
-        var inset = LogicalToDeviceUnits(5);
+        var inset = this.LogicalToDeviceUnits(5);
         var thickness = Breadth - 2 * inset;
         // The thumb is inset 5 logical pixels on each side and drawn only if some thickness is
         // left.
@@ -433,4 +435,22 @@ internal sealed class ScrollBarAccessibleObject(PaletteScrollBar bar) : Control.
     public override int GetChildCount() => parts.Length;
     public override AccessibleObject? GetChild(int index) =>
         index >= 0 && index < parts.Length ? parts[index] : null;
+}
+
+/// One part of the bar, as the native bar's parts are: named, placed, and stepped by its default action.
+internal sealed class ScrollBarPartAccessibleObject(PaletteScrollBar bar, ScrollBarPart part) : AccessibleObject
+{
+    public override string Name => bar.PartName(part);
+    public override Rectangle Bounds
+    {
+        get
+        {
+            var bounds = bar.PartBounds(part);
+            return bounds.IsEmpty ? bounds : bar.RectangleToScreen(bounds);
+        }
+    }
+    public override AccessibleRole Role => part == ScrollBarPart.Thumb ? AccessibleRole.Indicator : AccessibleRole.PushButton;
+    public override AccessibleObject Parent => bar.AccessibilityObject;
+    public override string DefaultAction => part == ScrollBarPart.Thumb ? "" : "Press";
+    public override void DoDefaultAction() => bar.Step(part);
 }

@@ -94,3 +94,47 @@ internal sealed class ScrollBarAutomation(PaletteScrollBar bar) : IUiaSimple, IU
     /// <summary>Release the provider of a window.</summary>
     public static void Release(nint window) => Uia.Return(window, 0, 0, null);
 }
+
+/// <summary>One part of a scroll bar, answered for UI Automation as a child of the bar's provider.</summary>
+[ComVisible(true)]
+internal sealed class ScrollBarPartAutomation(PaletteScrollBar bar, ScrollBarAutomation root, ScrollBarPart part) : IUiaSimple, IUiaFragment
+{
+    readonly int index = Array.IndexOf(PaletteScrollBar.Parts, part);
+
+    // IUiaSimple
+    public int ProviderOptions => Uia.ServerSideProvider | Uia.UseComThreading;
+    /// <summary>
+    /// A part has no window of its own, so no host provider.
+    /// </summary>
+    public IUiaSimple HostProvider => null!;
+    public object? GetPatternProvider(int patternId) => null;
+    public object? GetPropertyValue(int propertyId) => propertyId switch
+    {
+        Uia.ControlType => part == ScrollBarPart.Thumb ? Uia.Type.Thumb : Uia.Type.Button,
+        Uia.Name => bar.PartName(part),
+        _ => null,
+    };
+
+    // IUiaFragment
+    public UiaRect BoundingRectangle
+    {
+        get
+        {
+            var bounds = bar.PartBounds(part);
+            if (bounds.IsEmpty) return new();
+            bounds = bar.RectangleToScreen(bounds);
+            return new(bounds.X, bounds.Y, bounds.Width, bounds.Height);
+        }
+    }
+    public int[]? GetRuntimeId() => [Uia.AppendRuntimeId, index];
+    public IUiaFragmentRoot FragmentRoot => root;
+    public object[]? GetEmbeddedFragmentRoots() => null;
+    public void SetFocus() { }
+    public IUiaFragment? Navigate(int direction) => direction switch
+    {
+        Uia.Parent => root,
+        Uia.NextSibling => root.Part(index + 1),
+        Uia.PreviousSibling => root.Part(index - 1),
+        _ => null,
+    };
+}

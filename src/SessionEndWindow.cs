@@ -41,7 +41,7 @@ public sealed class SessionEndWindow : NativeWindow, IDisposable
     {
         // A zero wParam means the ending was cancelled, so the callback runs only when the session
         // really ends.
-        if (message.Msg == endSession && message.WParam != 0)
+        if (message.Msg == endSession && message.WParam != IntPtr.Zero)
         {
             try
             {
