@@ -31,9 +31,9 @@ public sealed class SessionEndWindow : NativeWindow, IDisposable
     {
         this.ending = ending;
         this.failed = failed;
-        // Empty CreateParams give a hidden window with no size, which still receives messages sent
-        // to top-level windows.
-        CreateHandle(new CreateParams());
+        // Empty CreateParams, but for an empty caption (Mono's X11 driver throws on none), give a
+        // hidden window with no size, which still receives messages sent to top-level windows.
+        CreateHandle(new CreateParams { Caption = "" });
     }
 
     /// <inheritdoc />
@@ -63,6 +63,12 @@ public sealed class SessionEndWindow : NativeWindow, IDisposable
     public void Dispose()
     {
         // Destroying the handle stops the messages; after that the callback cannot run.
+#if NET
         DestroyHandle();
+#else
+        // Mono's DestroyWindow takes every NativeWindow for a control's and throws: releasing the
+        // handle stops the messages too.
+        ReleaseHandle();
+#endif
     }
 }
