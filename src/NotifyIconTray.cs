@@ -20,7 +20,12 @@ public sealed class NotifyIconTray<TIcon> : ITray<TIcon>, IDisposable where TIco
     /// <summary>
     /// The maximum tooltip a notification area will hold; longer tooltips are cut to it.
     /// </summary>
+#if NET
     public const int TooltipLimit = 127;
+#else
+    // .NET Framework's and Mono's NotifyIcon.Text refuse 64 characters or more.
+    public const int TooltipLimit = 63;
+#endif
 
     private readonly NotifyIconOptions<TIcon> options;
     private readonly NotifyIcon icon;
@@ -145,7 +150,7 @@ public sealed class NotifyIconTray<TIcon> : ITray<TIcon>, IDisposable where TIco
     }
 
     /// <summary>
-    /// Example: a 200-character tooltip keeps characters 0 to 126, which is 127 in all.
+    /// Example: a 200-character tooltip keeps characters 0 to 126, which is 127 in all (0 to 62 here).
     /// </summary>
     private static string Fit(string tooltip)
         => tooltip.Length <= TooltipLimit ? tooltip : tooltip[..TooltipLimit];
