@@ -46,6 +46,11 @@ internal sealed class PaletteColorTable(MenuPalette palette) : ProfessionalColor
     public override Color ImageMarginGradientMiddle => palette.Background;
     public override Color ImageMarginGradientEnd => palette.Background;
     /// <summary>
+    /// Mono fills the image margin from the tool strip gradient instead, so that takes the background too.
+    /// </summary>
+    public override Color ToolStripGradientBegin => palette.Background;
+    public override Color ToolStripGradientEnd => palette.Background;
+    /// <summary>
     /// Both separator lines share one colour, giving a single-tone line.
     /// </summary>
     public override Color SeparatorDark => palette.Separator;
