@@ -31,9 +31,9 @@ public sealed class SessionEndWindow : NativeWindow, IDisposable
     {
         this.ending = ending;
         this.failed = failed;
-        // Empty CreateParams give a hidden window with no size, which still receives messages sent
-        // to top-level windows.
-        CreateHandle(new CreateParams());
+        // CreateParams with only an empty caption (Mono's X11 driver refuses a null one) give a hidden
+        // window with no size, which still receives messages sent to top-level windows.
+        CreateHandle(new CreateParams { Caption = "" });
     }
 
     /// <inheritdoc />
@@ -62,7 +62,16 @@ public sealed class SessionEndWindow : NativeWindow, IDisposable
     /// <inheritdoc />
     public void Dispose()
     {
-        // Destroying the handle stops the messages; after that the callback cannot run.
-        DestroyHandle();
+        // Destroying the handle stops the messages; after that the callback cannot run. Mono's X11
+        // driver cannot destroy a window that is no control's (it throws InvalidCastException):
+        // releasing the handle stops the messages there.
+        try
+        {
+            DestroyHandle();
+        }
+        catch (InvalidCastException)
+        {
+            ReleaseHandle();
+        }
     }
 }
