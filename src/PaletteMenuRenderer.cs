@@ -6,7 +6,7 @@ namespace PlatformHeads;
 /// <summary>
 /// The Windows-forms menu renderer: a
 /// <see cref="ToolStripProfessionalRenderer"/> over a <see cref="MenuPalette"/> so
-/// the tray menu — and, through <see cref="MenuOnOpening.Themed"/>, every submenu — follows the
+/// the tray menu — and, through <see cref="TrayMenuItems"/>, every submenu — follows the
 /// application's colour scheme instead of the host's system light or dark.
 /// </summary>
 /// <remarks>
@@ -20,6 +20,11 @@ public sealed class PaletteMenuRenderer : ToolStripProfessionalRenderer
     /// </summary>
     private MenuPalette palette;
 
+    public PaletteMenuRenderer(MenuPalette palette) : base(new PaletteColorTable(palette))
+    {
+        this.palette = palette;
+    }
+
     /// <summary>The scheme the menu is currently drawn in.</summary>
     public MenuPalette Palette => palette;
 
@@ -27,7 +32,8 @@ public sealed class PaletteMenuRenderer : ToolStripProfessionalRenderer
     protected override void OnRenderItemText(ToolStripItemTextRenderEventArgs e)
     {
         // A disabled item still draws, dimmed rather than skipped, so the dimming is
-        // a colour choice.
+        // a colour choice. Every enabled item takes the text colour, whatever the base
+        // renderer would pick.
         e.TextColor = e.Item.Enabled ? palette.Text : palette.Dim;
         // The base draws the text, and it uses the colour set just above.
         base.OnRenderItemText(e);
@@ -37,7 +43,7 @@ public sealed class PaletteMenuRenderer : ToolStripProfessionalRenderer
     protected override void OnRenderArrow(ToolStripArrowRenderEventArgs e)
     {
         // The submenu chevron is drawn in the scheme's text colour instead of the
-        // renderer's fixed one.
+        // renderer's fixed one, so it matches the labels.
         e.ArrowColor = palette.Text;
         // The base draws the arrow, and it uses the colour set just above.
         base.OnRenderArrow(e);
@@ -76,7 +82,9 @@ internal sealed class PaletteColorTable : ProfessionalColorTable
     /// <inheritdoc />
     public override Color MenuItemSelected => palette.Selected;
 
-    /// <inheritdoc />
+    /// <summary>
+    /// Begin and end are the same colour, so the selection is drawn flat instead of as a gradient.
+    /// </summary>
     public override Color MenuItemSelectedGradientBegin => palette.Selected;
 
     /// <inheritdoc />
@@ -91,7 +99,9 @@ internal sealed class PaletteColorTable : ProfessionalColorTable
     /// <inheritdoc />
     public override Color MenuItemPressedGradientEnd => palette.Pressed;
 
-    /// <inheritdoc />
+    /// <summary>
+    /// The image margin is filled with the background so it does not show as a separate strip.
+    /// </summary>
     public override Color ImageMarginGradientBegin => palette.Background;
 
     /// <inheritdoc />
@@ -100,7 +110,17 @@ internal sealed class PaletteColorTable : ProfessionalColorTable
     /// <inheritdoc />
     public override Color ImageMarginGradientEnd => palette.Background;
 
+    /// <summary>
+    /// Mono fills the image margin from the tool strip gradient instead, so that takes the background too.
+    /// </summary>
+    public override Color ToolStripGradientBegin => palette.Background;
+
     /// <inheritdoc />
+    public override Color ToolStripGradientEnd => palette.Background;
+
+    /// <summary>
+    /// Both separator lines share one colour, giving a single-tone line.
+    /// </summary>
     public override Color SeparatorDark => palette.Separator;
 
     /// <inheritdoc />
