@@ -27,8 +27,8 @@ public static class MessageWait
     }
     else
     {
-      var window = wake.SafeWaitHandle.DangerousGetHandle();
-      MsgWaitForMultipleObjectsEx(1, ref window, milliseconds, allInput, inputAvailable);
+      var handle = wake.SafeWaitHandle.DangerousGetHandle();
+      MsgWaitForMultipleObjectsEx(1, ref handle, milliseconds, allInput, inputAvailable);
       GC.KeepAlive(wake);   // the handle must outlive the wait
     }
   }

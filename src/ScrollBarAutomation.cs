@@ -89,7 +89,7 @@ internal sealed class ScrollBarAutomation(PaletteScrollBar bar) : IUiaSimple, IU
     }
 
     /// <summary>One WM_GETOBJECT, answered for UI Automation.</summary>
-    public nint Answer(nint wide, nint @long) => Uia.Return(bar.Handle, wide, @long, this);
+    public nint Answer(nint wParam, nint lParam) => Uia.Return(bar.Handle, wParam, lParam, this);
 
     /// <summary>Release the provider of a window.</summary>
     public static void Release(nint window) => Uia.Return(window, 0, 0, null);

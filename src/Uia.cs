@@ -76,7 +76,7 @@ static class Uia
   [DllImport("UIAutomationCore.dll", EntryPoint = "UiaHostProviderFromHwnd")]
   public static extern int HostProvider(nint window, [MarshalAs(UnmanagedType.Interface)] out IUiaSimple provider);
   [DllImport("UIAutomationCore.dll", EntryPoint = "UiaReturnRawElementProvider")]
-  public static extern nint Return(nint window, nint wide, nint @long, IUiaSimple? provider);
+  public static extern nint Return(nint window, nint wParam, nint lParam, IUiaSimple? provider);
   [DllImport("UIAutomationCore.dll", EntryPoint = "UiaClientsAreListening")]
   [return: MarshalAs(UnmanagedType.Bool)]
   public static extern bool ClientsAreListening();
