@@ -71,7 +71,7 @@ sealed class ClassIcon
     // On 64-bit a handle does not fit the 32-bit setter, so the pointer-sized entry point is
     // chosen by process width.
     if (IntPtr.Size == sizeof(long)) SetClassLongPtr(window, slot, icon);
-    else SetClassLong(window, slot, unchecked((int)(long)icon));
+    else SetClassLong(window, slot, unchecked((int)icon));
   }
 
   static nint Get(nint window, int slot)
