@@ -415,9 +415,9 @@ public class PaletteScrollBar : Control
 /// The accessible object of the bar, with a child for each of its parts.
 internal sealed class ScrollBarAccessibleObject(PaletteScrollBar bar) : Control.ControlAccessibleObject(bar)
 {
-    // The accessible value is a percentage, like the native bar's.
     readonly ScrollBarPartAccessibleObject[] parts = PaletteScrollBar.Parts.Select(part => new ScrollBarPartAccessibleObject(bar, part)).ToArray();
 
+    // The accessible value is a percentage, like the native bar's.
     public override string Value
     {
         // Value 45 of MaxValue 90 reads "50".
